@@ -65,7 +65,7 @@ namespace Lic3Conf
 
             Dispatcher.UnhandledException += OnDispatcherUnhandledException;
 
-            appName = Properties.Resources.Title;
+            appName = Lic3Conf.Properties.Resources.Title;
             infoMessage = string.Empty;
 
             // getting extra information/arguments
@@ -441,77 +441,77 @@ namespace Lic3Conf
         private void setupModIds()
         {
             // ModIds are configured here because these are language specific, but ModIdDb is not. 
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_001, 1, new string[] { "de", ModIdDb.Generic });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_002, 2);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_003, 3);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_004, 4);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_005, 5);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_006, 6);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_007, 7, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_008, 8);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_009, 9, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_010, 10, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_011, 11, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_012, 12, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_013, 13, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_014, 14, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_015, 15, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_016, 16, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_017, 17, new string[] { "de", ModIdDb.Generic });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_018, 18, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_019, 19, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_020, 20, new string[] { "de", ModIdDb.Generic });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_021, 21, new string[] { "de", ModIdDb.Generic });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_023, 23, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_024, 24);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_025, 25);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_026, 26, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_027, 27, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_028, 28, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_029, 29, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_030, 30, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_031, 31, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_032, 32, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_033, 33, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_034, 34, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_035, 35, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_036, 36, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_037, 37, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_038, 38, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_039, 39, new string[] { "de", ModIdDb.Generic });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_040, 40, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_041, 41, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_042, 42, new string[] { "de", ModIdDb.Generic });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_043, 43, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_045, 45, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_046, 46, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_047, 47, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_048, 48, new string[] { "de", ModIdDb.Generic });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_050, 50, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_051, 51, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_001, 1, new string[] { "de", ModIdDb.Generic });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_002, 2);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_003, 3);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_004, 4);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_005, 5);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_006, 6);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_007, 7, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_008, 8);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_009, 9, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_010, 10, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_011, 11, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_012, 12, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_013, 13, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_014, 14, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_015, 15, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_016, 16, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_017, 17, new string[] { "de", ModIdDb.Generic });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_018, 18, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_019, 19, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_020, 20, new string[] { "de", ModIdDb.Generic });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_021, 21, new string[] { "de", ModIdDb.Generic });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_023, 23, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_024, 24);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_025, 25);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_026, 26, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_027, 27, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_028, 28, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_029, 29, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_030, 30, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_031, 31, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_032, 32, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_033, 33, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_034, 34, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_035, 35, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_036, 36, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_037, 37, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_038, 38, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_039, 39, new string[] { "de", ModIdDb.Generic });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_040, 40, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_041, 41, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_042, 42, new string[] { "de", ModIdDb.Generic });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_043, 43, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_045, 45, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_046, 46, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_047, 47, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_048, 48, new string[] { "de", ModIdDb.Generic });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_050, 50, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_051, 51, new string[] { "de" });
 
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_101, 101);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_102, 102);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_104, 104);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_105, 105);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_106, 106);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_107, 107);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_111, 111);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_124, 124, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_125, 125, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_187, 187);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_188, 188, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_189, 189, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_190, 190, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_191, 191, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_192, 192, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_193, 193, new string[] { "de" });
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_194, 194);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_195, 195);
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_196, 196);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_101, 101);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_102, 102);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_104, 104);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_105, 105);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_106, 106);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_107, 107);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_111, 111);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_124, 124, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_125, 125, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_187, 187);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_188, 188, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_189, 189, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_190, 190, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_191, 191, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_192, 192, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_193, 193, new string[] { "de" });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_194, 194);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_195, 195);
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_196, 196);
 
             // Resource ModId_504 is registered under id 100504, not 504.
-            modIds.AddText_withId_inLanguages(Properties.Resources.ModId_504, 100504, new string[] { ModIdDb.Generic });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_504, 100504, new string[] { ModIdDb.Generic });
         }
 
         #endregion

@@ -620,7 +620,7 @@ namespace Lic3Conf
                     licenseInfoTable.Columns[0].Width = new GridLength(width_1);
                     licenseInfoTable.Columns[1].Width = new GridLength(width_2);
                     flowWidth = width_1 + width_2;
-                    RaisePropertyChanged("FlowWith");
+                    RaisePropertyChanged("FlowWidth");
                     RaisePropertyChanged("Flow");
                 }
 
