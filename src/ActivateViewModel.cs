@@ -32,7 +32,7 @@ namespace Lic3Conf
             ExpanderGroups = new ObservableCollection<ExpanderGroup>();
             BorrowItems = new ObservableCollection<BorrowItem>(Enumerable.Range(1, 9).Select(n =>
                 new BorrowItem { IOText = Properties.Resources.ResourceManager.GetString("BorrowTimeValue_" + n) }));
-            BaseEvent<EventArgs>.Raised += (sender, args) => Read();
+            BaseEvent<EventArgs>.Raised += (sender, args) => ThreadContext.InvokeOnUiThread(Read);
         }
 
         public string TicketId

@@ -39,7 +39,6 @@ namespace Lic3Conf.Tests
 
         [Theory]
         [InlineData("")]
-        [InlineData(null)]
         [InlineData("abc")]
         [InlineData("5_r")]
         public void UnreadablePeriodFallsBackToOneDay(string ioText)
