@@ -1,5 +1,6 @@
 // Stand-in for the masked text box of the Extended WPF Toolkit, which no package registry here
 // serves. It holds only what Lic3Conf uses, built on System.ComponentModel.MaskedTextProvider.
+using System;
 using System.ComponentModel;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -30,8 +31,13 @@ namespace Xceed.Wpf.Toolkit
 
         public bool IsMaskCompleted { get { return provider != null && provider.MaskCompleted; } }
 
+        /// <summary>
+        /// Applies the mask once the control is initialized, so that its Text changes only after
+        /// the bindings that XAML sets on it.
+        /// </summary>
         private void Rebuild()
         {
+            if (!IsInitialized) return;
             provider = string.IsNullOrEmpty(mask) ? null : new MaskedTextProvider(mask) { PromptChar = promptChar };
             if (provider != null)
             {
@@ -40,9 +46,16 @@ namespace Xceed.Wpf.Toolkit
             }
         }
 
+        protected override void OnInitialized(EventArgs e)
+        {
+            base.OnInitialized(e);
+            Rebuild();
+        }
+
         /// <summary>
         /// Puts the characters into the mask from the position on; a character that does not fit
-        /// its position is left out, literals and prompt characters keep their places.
+        /// its position and a prompt character are left out, literals keep their places, so a
+        /// text pasted behind the prompts of the box fills it from the start.
         /// </summary>
         private int Fill(string text, int position)
         {
@@ -51,6 +64,7 @@ namespace Xceed.Wpf.Toolkit
             foreach (char c in text ?? string.Empty)
             {
                 if (position >= provider.Length) break;
+                if (c == promptChar) continue;
                 if (provider.Replace(c, position, out testPosition, out hint)) position = testPosition + 1;
             }
             return position;
@@ -76,14 +90,18 @@ namespace Xceed.Wpf.Toolkit
                 string display = provider.ToDisplayString();
                 if (Text != display)
                 {
-                    // An assigned or edited text is put into the mask again; the text box then
-                    // changes once more, to the masked form, and only that change is reported.
+                    // An assigned or edited text is put into the mask again; when that gives another
+                    // text, the text box changes once more, to the masked form, and only that
+                    // change is reported.
                     int caret = CaretIndex;
                     provider.Clear();
                     Fill(Text, 0);
-                    Text = provider.ToDisplayString();
-                    CaretIndex = caret;
-                    return;
+                    if (Text != provider.ToDisplayString())
+                    {
+                        Text = provider.ToDisplayString();
+                        CaretIndex = caret;
+                        return;
+                    }
                 }
             }
             base.OnTextChanged(e);
