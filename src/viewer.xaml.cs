@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 
 namespace Lic3Conf
 {
@@ -12,7 +14,8 @@ namespace Lic3Conf
     /// </summary>
     public partial class Viewer : UserControl
     {
-        private Flip selected;
+        private ListBox selectedList;
+        private Flip selected { get { return selectedList?.SelectedItem as Flip; } }
 
         /// <summary>
         /// InitializeComponent loads viewer.xaml; named XAML elements are null before this call.
@@ -20,6 +23,9 @@ namespace Lic3Conf
         public Viewer()
         {
             InitializeComponent();
+            _calendar.BlackoutDates.AddDatesInPast();
+            // A read builds new lists, in which nothing is selected.
+            ActivateViewModel.Instance.ReadCompleted += (s, e) => selectedList = null;
         }
 
         /// <summary>
@@ -30,9 +36,15 @@ namespace Lic3Conf
             get { return ActivateViewModel.Instance.BorrowItems.Select(b => b.GetLastDayOfBorrow()).ToList(); }
         }
 
+        /// <summary>
+        /// Each server group has its own list; a row selected in one clears the selection of the
+        /// list before, so at most one row shows selected.
+        /// </summary>
         private void License_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (e.AddedItems.Count > 0) selected = e.AddedItems[0] as Flip;
+            if (e.AddedItems.Count == 0) return;
+            if (selectedList != null && selectedList != sender) selectedList.SelectedItem = null;
+            selectedList = (ListBox)sender;
         }
 
         private void Favourite_Click(object sender, RoutedEventArgs e)
@@ -59,6 +71,15 @@ namespace Lic3Conf
                 ActivateViewModel.Instance.BorrowItems.Add(item);
             }
             _borrowTime.SelectedItem = item;
+        }
+
+        /// <summary>
+        /// The calendar keeps the mouse captured after a click on a day; it is released here, so
+        /// that the next click elsewhere is not spent on ending the capture.
+        /// </summary>
+        private void Calendar_PreviewMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            if (Mouse.Captured is CalendarItem) Mouse.Capture(null);
         }
 
         private void Borrow_Click(object sender, RoutedEventArgs e)
