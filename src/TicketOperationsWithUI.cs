@@ -34,7 +34,7 @@ namespace Lic3Conf
                         {
                             List<Func<bool>> retryFailed = new List<Func<bool>>();
                             foreach (Func<bool> r in retryFunc)
-                                if (r() == false)
+                                if (await Task.Run(r) == false)
                                     retryFailed.Add(r);
                             retryFunc = retryFailed;
                             if (retryFailed.Count == 0)
