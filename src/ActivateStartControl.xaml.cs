@@ -315,7 +315,6 @@ namespace Lic3Conf
         {
             if (Box_Ticket == null)
                 return;
-            var txb = System.Windows.Data.BindingOperations.GetBindingExpression(Box_Ticket, TextBox.TextProperty);
             var mb = System.Windows.Data.BindingOperations.GetBindingExpressionBase(Box_Ticket, TextBox.TextProperty);
             Validation.ClearInvalid(mb);
         }
@@ -410,7 +409,6 @@ namespace Lic3Conf
 
         private void Dispatcher_ShutdownStarted(object sender, EventArgs e)
         {
-            String v = ActivateViewModel.Instance.TicketId;
             IO.Instance.StartupProductKey = ActivateViewModel.Instance.TicketId;
         }
     }

@@ -654,11 +654,10 @@ namespace Lic3Conf
                 foreach (System.Collections.DictionaryEntry elem in resSet)
                 {
                     string v = elem.Value as string;
-                    string i = v;
                     string k;
                     if (v != null && (k = elem.Key as string) != null)
                     {
-                        if (i == anIOText)
+                        if (v == anIOText)
                         {
                             int p;
                             if ((p = k.LastIndexOf('_')) != -1)

@@ -381,7 +381,7 @@ namespace Lic3Conf
                     Int32 prefIdForDuplicationFree = allIdsForSameLicense.OrderBy(i => i).FirstOrDefault();
                     if (prefIdForDuplicationFree == model.LicenseCentralId)
                     {
-                        Lic3Lib.AbortOkRetry dummy = _upgradeTicket.ConfirmLicense(model.Cord, model.dataSource.FirmCode);
+                        _upgradeTicket.ConfirmLicense(model.Cord, model.dataSource.FirmCode);
                         Lic3Conf.Events.BaseEvent<EventArgs>.Raise(this, EventArgs.Empty);
                     }
                     confirmCalled = true;

@@ -71,7 +71,7 @@ namespace Lic3Conf
             {
                 // HH_HELP_CONTEXT passes the numeric topic id in the data argument. With no owner
                 // window, the help window opens on its own.
-                IntPtr r = HtmlHelp(IntPtr.Zero, file, HTMLHelpCommand.HH_HELP_CONTEXT, new IntPtr(context));
+                HtmlHelp(IntPtr.Zero, file, HTMLHelpCommand.HH_HELP_CONTEXT, new IntPtr(context));
             }
         }
 

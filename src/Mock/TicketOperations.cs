@@ -28,7 +28,7 @@ namespace Lic3Conf.Mock
         {
             if (doAWait_UpdateLicensesWithUI)
                 await Task.Yield();
-            return UpdateLicenseAsyncM(flips); ;
+            return UpdateLicenseAsyncM(flips);
         }
     }
 }
