@@ -511,7 +511,7 @@ namespace Lic3Conf
             modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_196, 196);
 
             // Resource ModId_504 is registered under id 100504, not 504.
-            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_504, 100504, new string[] { ModIdDb.Generic });
+            modIds.AddText_withId_inLanguages(Lic3Conf.Properties.Resources.ModId_504, ModIdDb.GenericModuleCode, new string[] { ModIdDb.Generic });
         }
 
         #endregion

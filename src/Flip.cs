@@ -477,7 +477,7 @@ namespace Lic3Conf
                 Boolean canUseClioDetails = model != null;
                 Boolean isDebug = canUseClioDetails && model.DevMax;
                 // Module code 100504 hides the language list except in DevMax mode.
-                Boolean hidesLanguages = canUseClioDetails && model.ModuleCodes.Contains(100504u);
+                Boolean hidesLanguages = canUseClioDetails && model.ModuleCodes.Contains(ModIdDb.GenericModuleCode);
 
                 // The table is built once and cached. With DevMax it is rebuilt on every read,
                 // because it then shows live overrides from Lic3Lib.IO.

@@ -17,7 +17,7 @@ namespace Lic3Conf
         /// Pseudo-language of the language-free licences, those whose module codes hold 100504.
         /// </summary>
         public const string Generic = "Generic";
-        private const uint GenericModuleCode = 100504;
+        public const uint GenericModuleCode = 100504;
 
         /// <summary>
         /// Module id to its text and the languages it is registered for; null means every one.
