@@ -271,10 +271,10 @@ namespace Lic3Conf
                                     uc.TicketControl = this;
                                     forward.Content = uc;
                                 }
-                                var ig = await Task.Run(() => atc.WriteTicket_intoMatchingClios());
+                                var ticketWritten = await Task.Run(() => atc.WriteTicket_intoMatchingClios());
                                 // True means the ticket was written into at least one container.
                                 // The container list is read again and listeners are told.
-                                if (ig) // if write a new clio, raise event 
+                                if (ticketWritten) // if write a new clio, raise event 
                                 {
                                     ClioReader.Instance.FetchLastTimeOnce();
                                     ThisEventArgs.Raise(this, new EventArgs());

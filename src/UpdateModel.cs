@@ -18,7 +18,7 @@ namespace Lic3Conf
     /// </summary>
     class UpdateModel
     {
-        ObservableCollection<Flip> GetDataFlip;
+        ObservableCollection<Flip> dataFlip;
 
         bool AskUser_inProcess_afterUpdate_ofFlips_inActiveViewModel = true;  // 1. at the beginning popup a question
         bool DoUpdate_inProcess_afterUpdate_ofFlips_inActiveViewModel = false;// 2. update licenses
@@ -66,7 +66,7 @@ namespace Lic3Conf
                 _AccessFlips = value;
                 _AccessFlips.ReadCompleted += OnProcess_afterUpdate_ofFlips_inActiveViewModel;
                 // Caches the collection; later steps see the content it holds after each Read.
-                GetDataFlip = _AccessFlips.Get();
+                dataFlip = _AccessFlips.Get();
             }
         }
 
@@ -162,13 +162,12 @@ namespace Lic3Conf
             // Cleared first so that reads triggered later never ask again.
             AskUser_inProcess_afterUpdate_ofFlips_inActiveViewModel = false;
 
-            ObservableCollection<Flip> getDataFlip = GetDataFlip;
-            if (getDataFlip == null)
+            if (dataFlip == null)
                 return; // there is no data to be process !!!
-            if (GetFlips_forReturn(getDataFlip).Any())   // is there any license to return?
+            if (GetFlips_forReturn(dataFlip).Any())   // is there any license to return?
                 DoReturn_inProcess_afterUpdate_ofFlips_inActiveViewModel = true;
 
-            if (GetFlips_forUpdate(getDataFlip).Any())    // is there any license to update?
+            if (GetFlips_forUpdate(dataFlip).Any())    // is there any license to update?
                 DoUpdate_inProcess_afterUpdate_ofFlips_inActiveViewModel = true;
 
             if (DoUpdate_inProcess_afterUpdate_ofFlips_inActiveViewModel || DoReturn_inProcess_afterUpdate_ofFlips_inActiveViewModel)
@@ -216,7 +215,7 @@ namespace Lic3Conf
             DoUpdate_inProcess_afterUpdate_ofFlips_inActiveViewModel = false; // don't do it again
             DoReturn_inProcess_afterUpdate_ofFlips_inActiveViewModel = true;
 
-            ObservableCollection<Flip> flips = GetDataFlip;
+            ObservableCollection<Flip> flips = dataFlip;
             if (GetFlips_forUpdate(flips).Any())
             {
                 IEnumerable<Flip> updateFlips = GetFlips_forUpdate(flips);
@@ -238,7 +237,7 @@ namespace Lic3Conf
 
             DoReturn_inProcess_afterUpdate_ofFlips_inActiveViewModel = false; // don't do it again
 
-            ObservableCollection<Flip> flips = GetDataFlip;
+            ObservableCollection<Flip> flips = dataFlip;
             if (GetFlips_forReturn(flips).Any())
             {
                 IEnumerable<Flip> retFlips = GetFlips_forReturn(flips);

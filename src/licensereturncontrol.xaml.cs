@@ -94,15 +94,15 @@ namespace Lic3Conf
                             {
                                 return await Task.Run(() =>
                                     {
-                                        bool ev = true;
+                                        bool allSucceeded = true;
                                         // Every retry action is run even after one fails; a single
                                         // failure makes the whole retry count as failed.
-                                        foreach (var pfu in errorMessage.retry)
+                                        foreach (var retryAction in errorMessage.retry)
                                         {
-                                            if (!pfu()) ev = false;
+                                            if (!retryAction()) allSucceeded = false;
                                         }
 
-                                        if (!ev)
+                                        if (!allSucceeded)
                                             return mbp;
 
                                         //Return ticket id
